@@ -104,12 +104,12 @@ namespace DorsaRen
             DirectoryInfo di = new DirectoryInfo(revitAddinVersionPath);
             foreach (FileInfo addinFile in di.GetFiles("*.addin"))
             {
-                if (HWCommonTool.XMLTool.XMLUtility.GetAttributeValue(addinFile.FullName, "AddInId").ToLower() == addinId.ToLower())
+                if (GetAddInAttributeValue(addinFile.FullName, "AddInId").ToLower() == addinId.ToLower())
                 {
                     ClientVersionInfo clientVersionInfo = new ClientVersionInfo();
                     clientVersionInfo._productId = productId;
                     clientVersionInfo._addInId = addinId;
-                    clientVersionInfo._entryDllPath = HWCommonTool.XMLTool.XMLUtility.GetAttributeValue(addinFile.FullName, "Assembly");
+                    clientVersionInfo._entryDllPath = GetAddInAttributeValue(addinFile.FullName, "Assembly");
 
                     if (File.Exists(clientVersionInfo._entryDllPath))
                     {
