@@ -251,7 +251,7 @@ namespace DorsaRen
                 }
             }
 
-            return true;
+            return installSuccessCnt == allInstallInfos.Count;
         }
 
         private static void DelOldShortCut(string path)
@@ -608,7 +608,7 @@ namespace DorsaRen
                     var hklm = Registry.LocalMachine;
                     //验证注册表中的键值是否已经存在,exe安装包制作多大几十种键值验证，根据实际情况的key来验证
                     var regpath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{1b103cea-f037-4504-81de-956057b442c3}";
-                    var key = hklm.OpenSubKey(regpath);
+                    using (var key = hklm.OpenSubKey(regpath))
                     if (key == null)
                     {
                         var proc = System.Diagnostics.Process.Start(strVCredist2013Path, "/q");
@@ -645,7 +645,7 @@ namespace DorsaRen
                     var hklm = Registry.LocalMachine;
                     //验证注册表中的键值是否已经存在,exe安装包制作多大几十种键值验证，根据实际情况的key来验证
                     var regpath = @"SOFTWARE\Classes\Installer\Products\4A16F17F04718464AB5F6118C84651B7";
-                    var key = hklm.OpenSubKey(regpath);
+                    using (var key = hklm.OpenSubKey(regpath))
                     if (key == null)
                     {
                         var proc = System.Diagnostics.Process.Start(strSQLSysClrTypesPath, "/q");
@@ -682,7 +682,7 @@ namespace DorsaRen
                     var hklm = Registry.LocalMachine;
                     //验证注册表中的键值是否已经存在,exe安装包制作多大几十种键值验证，根据实际情况的key来验证
                     var regpath = @"SOFTWARE\Classes\Installer\Products\CB87385CB7B0E47458C5D9205E7ED517";
-                    var key = hklm.OpenSubKey(regpath);
+                    using (var key = hklm.OpenSubKey(regpath))
                     if (key == null)
                     {
                         var proc = System.Diagnostics.Process.Start(strReportViewerPath, "/q");
@@ -772,7 +772,7 @@ namespace DorsaRen
                 {
                     string fileName = Path.GetFileName(formFileName);
                     string toFileName = Path.Combine(toDir, fileName);
-                    File.Copy(formFileName, toFileName);
+                    File.Copy(formFileName, toFileName, true);
                 }
 
                 string[] fromDirs = Directory.GetDirectories(fromDir);
@@ -1144,7 +1144,7 @@ namespace DorsaRen
 
 
                 System.Security.AccessControl.InheritanceFlags _accessControlInheritanceFlags = System.Security.AccessControl.InheritanceFlags.ContainerInherit | System.Security.AccessControl.InheritanceFlags.ObjectInherit;
-                System.Security.AccessControl.FileSystemAccessRule _newFileSystemAccessRule = new System.Security.AccessControl.FileSystemAccessRule("Users", System.Security.AccessControl.FileSystemRights.FullControl, _accessControlInheritanceFlags, System.Security.AccessControl.PropagationFlags.None, System.Security.AccessControl.AccessControlType.Allow);
+                System.Security.AccessControl.FileSystemAccessRule _newFileSystemAccessRule = new System.Security.AccessControl.FileSystemAccessRule("Users", System.Security.AccessControl.FileSystemRights.ReadAndExecute, _accessControlInheritanceFlags, System.Security.AccessControl.PropagationFlags.None, System.Security.AccessControl.AccessControlType.Allow);
 
                 bool bModified = false;
                 dSecurity.ModifyAccessRule(System.Security.AccessControl.AccessControlModification.Add, _newFileSystemAccessRule, out bModified);

@@ -131,7 +131,7 @@ namespace HWInstallTool.Tests
             await DorsaRen.HWInstallTool.InstallVersionsAsync(dest, new List<InstallVersionInfo> { FamilyInstall(MakePackage(), "1.2.0") });
             Assert.True(File.Exists(Path.Combine(dest, "族库大师V1.2_1", "HWFamilyLibMaster.dll")));
 
-            await DorsaRen.HWInstallTool.InstallVersionsAsync(dest, new List<InstallVersionInfo> { FamilyInstall(Path.Combine(work, "missing.zip"), "1.3.0") });
+            Assert.False(await DorsaRen.HWInstallTool.InstallVersionsAsync(dest, new List<InstallVersionInfo> { FamilyInstall(Path.Combine(work, "missing.zip"), "1.3.0") }));
             Assert.False(Directory.Exists(Path.Combine(dest, "族库大师V1.3")));
         }
 
