@@ -235,13 +235,13 @@ namespace DorsaRen
                     {
                         string installDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\GaltaRiaProgram\\install";
                         string pathUninstallIn = Path.Combine(installDir, "uninstall.exe");
-                        string argmentUnInstall = "uninstall 6";
+                        string argumentUnInstall = "uninstall 6";
                         string workingDir4UnInstall = installDir;
                         string icoPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "GaltaRiaProgram", "install", "卸载.ico");
                         CreateShortCut(strUninstallInProgramMenuLnkPath,
                                         icoPath,
                                         pathUninstallIn,
-                                        argmentUnInstall,
+                                        argumentUnInstall,
                                         workingDir4UnInstall);
                     }
                 }
@@ -271,10 +271,10 @@ namespace DorsaRen
             try
             {
 
-                string strDestopDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
+                string strDesktopDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
                 if (iProductId == 1)
                 {
-                    string strLinkOfDesktopPath = strDestopDir + "\\族库大师（网页端）.lnk";
+                    string strLinkOfDesktopPath = strDesktopDir + "\\族库大师（网页端）.lnk";
                     string icoPath = Path.Combine(newVersionInfo._installDestPath, "Image", "zuku.ico");
                     string targetPath = "http://www.familylibrary.example/";
                     string workingDirectory = newVersionInfo._installDestPath;
@@ -286,9 +286,9 @@ namespace DorsaRen
                 }
                 else if (iProductId == 6)
                 {
-                    DelOldShortCut(strDestopDir);
+                    DelOldShortCut(strDesktopDir);
 
-                    string strLinkOfDesktopPath = strDestopDir + "\\建模大师" + strCurrentYear + ".lnk";
+                    string strLinkOfDesktopPath = strDesktopDir + "\\建模大师" + strCurrentYear + ".lnk";
 
                     string icoPath = "";
                     string targetPath = Path.Combine(newVersionInfo._installDestPath, "HWBuildingMaster.exe");
@@ -303,7 +303,7 @@ namespace DorsaRen
                 {
                     //检查是否存在，如果存在则删除
                     string strProductName = ValidProductInfo[iProductId].Item1;
-                    string strLinkOfDesktopPath = strDestopDir + "\\" + strProductName + ".lnk";
+                    string strLinkOfDesktopPath = strDesktopDir + "\\" + strProductName + ".lnk";
                     if (File.Exists(strLinkOfDesktopPath))
                     {
                         File.Delete(strLinkOfDesktopPath);
@@ -323,22 +323,22 @@ namespace DorsaRen
             try
             {
 
-                string strDestopDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
+                string strDesktopDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
 
                 if (iProductId == 1)
                 {
-                    string strLinkOfDesktopPath = strDestopDir + "\\族库大师（网页端）.lnk";
+                    string strLinkOfDesktopPath = strDesktopDir + "\\族库大师（网页端）.lnk";
                     if (File.Exists(strLinkOfDesktopPath))
                         File.Delete(strLinkOfDesktopPath);
                 }
                 else if (iProductId == 6)
                 {
-                    DelOldShortCut(strDestopDir);
+                    DelOldShortCut(strDesktopDir);
                 }
                 else
                 {
                     string strProductName = ValidProductInfo[iProductId].Item1;
-                    string strLinkOfDesktopPath = strDestopDir + "\\" + strProductName + ".lnk";
+                    string strLinkOfDesktopPath = strDesktopDir + "\\" + strProductName + ".lnk";
                     if (File.Exists(strLinkOfDesktopPath))
                         File.Delete(strLinkOfDesktopPath);
                 }
@@ -377,13 +377,13 @@ namespace DorsaRen
                     string strUninstallInProgramMenuLnkPath = strProgramMenuDir + "\\卸载.lnk";
                     string installDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\GaltaRiaProgram\\install";
                     string pathUninstallIn = Path.Combine(installDir, "uninstall.exe");
-                    string argmentUnInstall = "uninstall " + iProductId.ToString();
+                    string argumentUnInstall = "uninstall " + iProductId.ToString();
                     string workingDir4UnInstall = installDir;
                     string icoPath4UnInstall = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "GaltaRiaProgram", "install", "卸载.ico");
                     CreateShortCut(strUninstallInProgramMenuLnkPath,
                                     icoPath4UnInstall,
                                     pathUninstallIn,
-                                    argmentUnInstall,
+                                    argumentUnInstall,
                                     workingDir4UnInstall);
                 }
             }
@@ -397,9 +397,9 @@ namespace DorsaRen
         {
             try
             {
-                string strProgromMenuDic = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Programs);
+                string strProgramsDic = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Programs);
                 string strProductName = ValidProductInfo[iProductId].Item1;
-                string strProgramMenuDir = strProgromMenuDic + "\\示例软件\\" + strProductName;
+                string strProgramMenuDir = strProgramsDic + "\\示例软件\\" + strProductName;
                 if (Directory.Exists(strProgramMenuDir))
                 {
                     Directory.Delete(strProgramMenuDir, true);
@@ -453,19 +453,19 @@ namespace DorsaRen
             {
                 ZipFile.ExtractToDirectory(newVersionInfo._downloadZipLocalPath, newVersionInfo._installDestPath);
 
-                string strUnstallIcoPath = Path.Combine(newVersionInfo._installDestPath, "Image", "卸载.ico");
-                if (File.Exists(strUnstallIcoPath))
+                string strUninstallIcoPath = Path.Combine(newVersionInfo._installDestPath, "Image", "卸载.ico");
+                if (File.Exists(strUninstallIcoPath))
                 {
                     string platPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\GaltaRiaProgram\\install";
-                    string strTagetPath = Path.Combine(platPath, "卸载.ico");
-                    if (!File.Exists(strTagetPath))
+                    string strTargetPath = Path.Combine(platPath, "卸载.ico");
+                    if (!File.Exists(strTargetPath))
                     {
 
                         if (!Directory.Exists(platPath))
                         {
                             CreateDirectoryWithFullControl(platPath);
                         }
-                        File.Copy(strUnstallIcoPath, strTagetPath, true);
+                        File.Copy(strUninstallIcoPath, strTargetPath, true);
                     }
                 }
 
@@ -768,11 +768,11 @@ namespace DorsaRen
                 }
 
                 string[] files = Directory.GetFiles(fromDir);
-                foreach (string formFileName in files)
+                foreach (string fromFileName in files)
                 {
-                    string fileName = Path.GetFileName(formFileName);
+                    string fileName = Path.GetFileName(fromFileName);
                     string toFileName = Path.Combine(toDir, fileName);
-                    File.Copy(formFileName, toFileName, true);
+                    File.Copy(fromFileName, toFileName, true);
                 }
 
                 string[] fromDirs = Directory.GetDirectories(fromDir);
