@@ -38,8 +38,8 @@ namespace DorsaRen
             string[] versionDirs = Directory.GetDirectories(addinDir);
             foreach (var versionDir in versionDirs)
             {
-                DirectoryInfo addinFileInfo = new DirectoryInfo(versionDir);
-                foreach (FileInfo addinFile in addinFileInfo.GetFiles("*.addin"))
+                DirectoryInfo versionDirInfo = new DirectoryInfo(versionDir);
+                foreach (FileInfo addinFile in versionDirInfo.GetFiles("*.addin"))
                 {
                     if (GetAddInAttributeValue(addinFile.FullName, "AddInId").ToLower() == addinId.ToLower())
                     {
@@ -79,11 +79,11 @@ namespace DorsaRen
 
         public static string GetRootPathFromEntryDllPath(string entryDllPath)
         {
-            DirectoryInfo bInfo = Directory.GetParent(entryDllPath);
-            if (String.Compare(bInfo.Name, "2014") >= 0 && String.Compare(bInfo.Name, "2030") <= 0)
-                return Directory.GetParent(bInfo.FullName).FullName;
+            DirectoryInfo parentInfo = Directory.GetParent(entryDllPath);
+            if (String.Compare(parentInfo.Name, "2014") >= 0 && String.Compare(parentInfo.Name, "2030") <= 0)
+                return Directory.GetParent(parentInfo.FullName).FullName;
             else
-                return bInfo.FullName;
+                return parentInfo.FullName;
         }
 
         public static ClientVersionInfo GetLocalValidVersionByAddin(int productId, string addinId)
@@ -364,10 +364,10 @@ namespace DorsaRen
 
                     DelOldShortCut(strProgramMenuDir);
 
-                    string strLinkOfDesktopPath = Path.Combine(strProgramMenuDir, "建模大师" + strCurrentYear + ".lnk");
+                    string strLinkOfProgramMenuPath = Path.Combine(strProgramMenuDir, "建模大师" + strCurrentYear + ".lnk");
                     string targetPath = Path.Combine(newVersionInfo._installDestPath, "HWBuildingMaster.exe");
                     string workingDirectory = newVersionInfo._installDestPath;
-                    CreateShortCut(strLinkOfDesktopPath,
+                    CreateShortCut(strLinkOfProgramMenuPath,
                         "",
                         targetPath,
                         "",
@@ -836,8 +836,8 @@ namespace DorsaRen
             string[] versionDirs = Directory.GetDirectories(addinDir);
             foreach (var versionDir in versionDirs)
             {
-                DirectoryInfo addinFileInfo = new DirectoryInfo(versionDir);
-                foreach (FileInfo addinFile in addinFileInfo.GetFiles("*.addin"))
+                DirectoryInfo versionDirInfo = new DirectoryInfo(versionDir);
+                foreach (FileInfo addinFile in versionDirInfo.GetFiles("*.addin"))
                 {
                     if (GetAddInAttributeValue(addinFile.FullName, "AddInId").ToLower() == productAddinId.ToLower())
                     {
@@ -885,15 +885,15 @@ namespace DorsaRen
             {
                 foreach (var fileInfo in fileInfos)
                 {
-                    System.IO.DirectoryInfo PInfo = Directory.GetParent(fileInfo.FullName);
+                    System.IO.DirectoryInfo parentInfo = Directory.GetParent(fileInfo.FullName);
 
-                    if (String.Compare(PInfo.Name, "2014") >= 0 && String.Compare(PInfo.Name, "2030") <= 0)
+                    if (String.Compare(parentInfo.Name, "2014") >= 0 && String.Compare(parentInfo.Name, "2030") <= 0)
                     {
-                        if (PInfo.Name != "" && fileInfo.FullName != "")
+                        if (parentInfo.Name != "" && fileInfo.FullName != "")
                         {
-                            version2EntryPath.Add(PInfo.Name, fileInfo.FullName);
-                            int ii = Int32.Parse(PInfo.Name);
-                            if (ii < newVersionInfo._minRevitVersion || ii > newVersionInfo._maxRevitVersion)
+                            version2EntryPath.Add(parentInfo.Name, fileInfo.FullName);
+                            int iRevitVersion = Int32.Parse(parentInfo.Name);
+                            if (iRevitVersion < newVersionInfo._minRevitVersion || iRevitVersion > newVersionInfo._maxRevitVersion)
                             {
                                 MessageBox.Show("升级包版本不匹配");
                             }
