@@ -236,13 +236,12 @@ namespace DorsaRen
                         string installDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\GaltaRiaProgram\\install";
                         string pathUninstallIn = Path.Combine(installDir, "uninstall.exe");
                         string argumentUnInstall = "uninstall 6";
-                        string workingDir4UnInstall = installDir;
                         string icoPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "GaltaRiaProgram", "install", "卸载.ico");
                         CreateShortCut(strUninstallInProgramMenuLnkPath,
                                         icoPath,
                                         pathUninstallIn,
                                         argumentUnInstall,
-                                        workingDir4UnInstall);
+                                        installDir);
                     }
                 }
                 catch (Exception ex)
@@ -378,13 +377,12 @@ namespace DorsaRen
                     string installDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData) + "\\GaltaRiaProgram\\install";
                     string pathUninstallIn = Path.Combine(installDir, "uninstall.exe");
                     string argumentUnInstall = "uninstall " + iProductId.ToString();
-                    string workingDir4UnInstall = installDir;
                     string icoPath4UnInstall = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), "GaltaRiaProgram", "install", "卸载.ico");
                     CreateShortCut(strUninstallInProgramMenuLnkPath,
                                     icoPath4UnInstall,
                                     pathUninstallIn,
                                     argumentUnInstall,
-                                    workingDir4UnInstall);
+                                    installDir);
                 }
             }
             catch (Exception ex)
@@ -549,7 +547,7 @@ namespace DorsaRen
                                 int value = -1;
                                 if(int.TryParse(value1.ToString(), out value))
                                 {
-                                    return value == 1 ? true : false;
+                                    return value == 1;
                                 }
                                
                             }
@@ -876,8 +874,7 @@ namespace DorsaRen
             {
                 for (int revitVersion = newVersionInfo._minRevitVersion; revitVersion <= newVersionInfo._maxRevitVersion; revitVersion++)
                 {
-                    string current = revitVersion.ToString();
-                    version2EntryPath.Add(current, fileInfos[0].FullName);
+                    version2EntryPath.Add(revitVersion.ToString(), fileInfos[0].FullName);
                 }
 
             }
@@ -1071,7 +1068,6 @@ namespace DorsaRen
             }
             catch (System.Exception ex)
             {
-                string strErro = ex.Message;
                 return "";
             }
             System.Xml.XmlNode subAddinNode = doc.SelectSingleNode("//" + attrName);
@@ -1094,7 +1090,6 @@ namespace DorsaRen
             }
             catch (System.Exception ex)
             {
-                string strErro = ex.Message;
                 return false;
             }
             System.Xml.XmlNode subAddinNode = doc.SelectSingleNode("//" + attrName);
